@@ -194,7 +194,6 @@ namespace Tes {
                 score = (Math.Min(keyGT[1], key[1]) - Math.Max(keyGT[0], key[0])) * 2f / (d);
                 realConc = score;
                 if (score >= 0.9) score = 1;
-                realConc = score;
 
 
             }
