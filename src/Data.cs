@@ -68,7 +68,8 @@ namespace Tes {
                     minDist = dist;
 
                 }
-                tupleList.Add(tuple);
+                // With no found point there is nothing to match.
+                if (listK_a.Count > 0) tupleList.Add(tuple);
             }
 
             // Collapses runs of ground-truth points that picked the same found point, keeping the
@@ -130,10 +131,11 @@ namespace Tes {
         }
 
         private void eva_step0_checkSize() {
-            // Min and Max throw InvalidOperationException on an empty list, so both inputs need a
-            // point. Example: gt {10, 50}, a {20, 60} span 10..60, size 50.
-            frame_first = Math.Min(listK_gt.Min(), listK_a.Min());
-            frame_last = Math.Max(listK_gt.Max(), listK_a.Max());
+            // An empty input adds no frame; with both empty the span is 0..0. Example: gt
+            // {10, 50}, a {20, 60} span 10..60, size 50.
+            var frames = listK_gt.Concat(listK_a).DefaultIfEmpty();
+            frame_first = frames.Min();
+            frame_last = frames.Max();
             frame_size = frame_last - frame_first;
         }
 
@@ -247,8 +249,8 @@ namespace Tes {
             // ground-truth span not covered by matched overlap, D the same for the found span.
             // Example: gt {10, 50}, a {20, 60}: span 50, overlap 30, E = D = 10, giving insertion
             // and deletion 0.2, error 0.4, correctness 0.8.
-            E = listK_gt.Last() - listK_gt.First() - matched;
-            D = listK_a.Last() - listK_a.First() - matched;
+            E = listK_gt.LastOrDefault() - listK_gt.FirstOrDefault() - matched;
+            D = listK_a.LastOrDefault() - listK_a.FirstOrDefault() - matched;
 
             // A zero frame span leaves these at 0, so correctness comes out 1.
             if (all > 0) {
@@ -321,10 +323,10 @@ namespace Tes {
             cacheStr.Add("Details ------------------------------------------------------");
             cacheStr.AddRange(report_ATSR_r);
 
-            // Any failure writing or opening report.txt is swallowed; the file is relative to the
-            // current directory.
+            // A failure writing report.txt reaches the caller; one opening it is swallowed. The
+            // file is relative to the current directory.
+            TheTool.exportCSV_orTXT("report.txt", cacheStr, false);
             try {
-                TheTool.exportCSV_orTXT("report.txt", cacheStr, false);
                 System.Diagnostics.Process.Start("report.txt");
             } catch { }
         }

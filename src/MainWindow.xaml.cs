@@ -22,7 +22,12 @@ namespace Tes {
         private void butEva_Click(object sender, RoutedEventArgs e) {
             refresh();
             // Runs after refresh so the report shows freshly computed scores.
-            data.printPerformance();
+            try {
+                data.printPerformance();
+            } catch (Exception ex) {
+                // report.txt could not be written, for example in a read-only folder.
+                MessageBox.Show(ex.Message, "Report not written");
+            }
         }
 
         private void refresh() {

@@ -52,6 +52,12 @@ namespace Tes.Tests {
             Assert.Contains("Deleted: 2 {50}", report);
             Assert.Contains("Inserted: 1 {}", report);
             Assert.Equal("GT | A | ATSR | Concordance", report.Last());
+
+            // An empty Algo box: the detector found nothing, so every GT key is deleted.
+            report = evaluateAndRead(new List<int> { 10, 50 }, new List<int>());
+            Assert.Contains("Correct: 0 {} (GT)", report);
+            Assert.Contains("Deleted: 2 {10,50}", report);
+            Assert.Contains("Deletion Prob.: 1", report);
         }
 
         [Fact]
